@@ -44,9 +44,8 @@ namespace TorviVio
         }
 
         /// <summary>
-        /// Writes bytes as uppercase hex joined by dashes with no zero padding, so 0x0A,0x1B gives
-        /// "A-1B" rather than "0A-1B". An empty address leaves the string empty, which makes the
-        /// adapter invalid.
+        /// Writes bytes as two-digit uppercase hex joined by dashes, so 0x0A,0x1B gives "0A-1B".
+        /// An empty address leaves the string empty, which makes the adapter invalid.
         /// </summary>
         public void setMacAddress(PhysicalAddress physicalAddr)
         {
@@ -56,11 +55,11 @@ namespace TorviVio
             {
                 if (macAddrBuilder.Length == 0)
                 {
-                    macAddrBuilder.AppendFormat("{0:X}", b);
+                    macAddrBuilder.AppendFormat("{0:X2}", b);
                 }
                 else
                 {
-                    macAddrBuilder.AppendFormat("-{0:X}", b);
+                    macAddrBuilder.AppendFormat("-{0:X2}", b);
                 }
             }
             macAddress = macAddrBuilder.ToString();

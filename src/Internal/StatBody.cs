@@ -86,9 +86,7 @@ namespace TorviVio.Internal
             }
             if (_downloadActionList.Count > 0)
             {
-                // Download events are written under the same key "install" as install events, so
-                // two "install" arrays can appear in one body.
-                jsonBuilder.WriteBeginArray("install");
+                jsonBuilder.WriteBeginArray("download");
                 foreach (StatInstallAction action in _downloadActionList)
                 {
                     jsonBuilder.WriteBeginObject(null);
