@@ -93,6 +93,18 @@ namespace TorviVio.Tests
             return files;
         }
 
+        /// <summary>
+        /// Counts the lines of Statis.log that hold the text; read it only while the service is stopped.
+        /// </summary>
+        public int CountInLog(string text)
+        {
+            if (!File.Exists(LogPath))
+            {
+                return 0;
+            }
+            return Array.FindAll(File.ReadAllLines(LogPath), line => line.Contains(text)).Length;
+        }
+
         public void Dispose()
         {
             Service.Stop();
