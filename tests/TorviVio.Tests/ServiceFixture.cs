@@ -6,7 +6,6 @@ using System.Net.Sockets;
 using System.Threading;
 using Newtonsoft.Json.Linq;
 using StatServer;
-using Xunit;
 
 namespace TorviVio.Tests
 {

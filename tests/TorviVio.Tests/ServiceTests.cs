@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using TorviVio.Internal;
 using Xunit;
 
 namespace TorviVio.Tests
