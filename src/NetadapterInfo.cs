@@ -4,6 +4,7 @@ using System.Text;
 
 using System.Net;
 using System.Net.NetworkInformation;
+using System.Net.Sockets;
 
 namespace TorviVio
 {
@@ -105,7 +106,7 @@ namespace TorviVio
 
         /// <summary>
         /// Returns adapters that support IPv4 and have a description, a MAC and a DNS-eligible,
-        /// non-transient unicast address, sorted by type and description.
+        /// non-transient unicast IPv4 address, sorted by type and description.
         /// </summary>
         public static List<NetadapterInfo> GetVaildNetworkInfos()
         {
@@ -136,9 +137,9 @@ namespace TorviVio
                         {
                             foreach (var addr in unicastAddr)
                             {
-                                // Each qualifying address overwrites the last, so the final one in
-                                // enumeration order is kept.
-                                if (addr.IsDnsEligible && !addr.IsTransient)
+                                // Each qualifying IPv4 address overwrites the last, so the final one
+                                // in enumeration order is kept.
+                                if (addr.IsDnsEligible && !addr.IsTransient && addr.Address.AddressFamily == AddressFamily.InterNetwork)
                                 {
                                     adapterInfo.setIpAddress(addr.Address);
                                 }

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using Xunit;
 
 namespace TorviVio.Tests
@@ -26,6 +28,7 @@ namespace TorviVio.Tests
             Assert.Equal(adapter.MacAddress, config.PCMACAddr);
             // There is no internet here, so the public IP falls back to the adapter's.
             Assert.Equal(adapter.IPAddress, config.PCIPAddress);
+            Assert.Equal(AddressFamily.InterNetwork, IPAddress.Parse(config.PCIPAddress).AddressFamily);
             Assert.False(string.IsNullOrEmpty(config.PCOSVersion));
         }
 
