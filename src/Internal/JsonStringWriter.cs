@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace TorviVio.Internal
 {
@@ -64,7 +65,7 @@ namespace TorviVio.Internal
 
         /// <summary>
         /// A null value writes nothing at all, so the key is left out. The name is not escaped;
-        /// only the value has backslash, quote and slash escaped.
+        /// only the value has backslash, quote, slash and control characters escaped.
         /// </summary>
         public void WriteField(string name, string val)
         {
@@ -80,6 +81,7 @@ namespace TorviVio.Internal
                 // Backslashes are escaped first so the ones added for quotes and slashes are not
                 // doubled.
                 val = val.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("/", "\\/");
+                val = Regex.Replace(val, @"[\x00-\x1f]", m => string.Format("\\u{0:x4}", (int)m.Value[0]));
                 _jsonBuilder.Append("\"");
                 _jsonBuilder.Append(val);
                 _jsonBuilder.Append("\",");
