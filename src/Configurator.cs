@@ -163,6 +163,7 @@ namespace TorviVio
                     // is generated next time.
                     try
                     {
+                        Directory.CreateDirectory(Path.GetDirectoryName(dummyHostInfoFilePath));
                         FileStream fs1 = new FileStream(dummyHostInfoFilePath, FileMode.Create, FileAccess.Write);
                         StreamWriter sw = new StreamWriter(fs1);
                         sw.WriteLine(macAddress);
