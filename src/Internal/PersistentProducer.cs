@@ -493,14 +493,17 @@ namespace TorviVio.Internal
             }
 
             // 清空缓存内存队列内容
-            while (_cacheQueue.Count > 0)
+            lock (_cacheQueue)
             {
-                StatBuffer buf = _cacheQueue.Dequeue();
-                if (string.IsNullOrEmpty(buf.SavedFilePath))
+                while (_cacheQueue.Count > 0)
                 {
-                    // 统计失败该存磁盘了
-                    string hashFileName = Configurator.GetSingleton().GetUniqueStatisticsFileName();
-                    buf.SaveToFile(hashFileName);
+                    StatBuffer buf = _cacheQueue.Dequeue();
+                    if (string.IsNullOrEmpty(buf.SavedFilePath))
+                    {
+                        // 统计失败该存磁盘了
+                        string hashFileName = Configurator.GetSingleton().GetUniqueStatisticsFileName();
+                        buf.SaveToFile(hashFileName);
+                    }
                 }
             }
             // 处理最后的统计数据
