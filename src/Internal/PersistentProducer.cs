@@ -21,7 +21,7 @@ namespace TorviVio.Internal
         private Queue<StatBuffer> _cacheQueue;   // 内存缓存队列
         private StatEntity _currentStatEntity; // 当前统计数据对象
         private volatile bool _runningFlag; // 可否运行标志
-        private List<String> _histormFiles;      // 磁盘历史缓存文件
+        private List<String> _historyFiles;      // 磁盘历史缓存文件
 
         /// <summary>
         /// 添加一条统计
@@ -328,7 +328,7 @@ namespace TorviVio.Internal
             _thread = null;
             _cacheQueue = new Queue<StatBuffer>();
             _runningFlag = false;
-            _histormFiles = new List<string>();
+            _historyFiles = new List<string>();
 
             // 初始化，从磁盘加载历史文件名
             string[] hisFileNames = Configurator.GetSingleton().GetAllSavedStatisticsFileNames();
@@ -336,7 +336,7 @@ namespace TorviVio.Internal
             {
                 foreach (string file in hisFileNames)
                 {
-                    _histormFiles.Add(file);
+                    _historyFiles.Add(file);
                 }
             }
         }
@@ -452,10 +452,10 @@ namespace TorviVio.Internal
             string path = null;
             // Takes one cached file per idle tick, newest in the list first. Files that fail to
             // load are dropped from the list for this run but stay on disk.
-            if (_histormFiles.Count > 0)
+            if (_historyFiles.Count > 0)
             {
-                path = _histormFiles[_histormFiles.Count - 1];
-                _histormFiles.RemoveAt(_histormFiles.Count - 1);
+                path = _historyFiles[_historyFiles.Count - 1];
+                _historyFiles.RemoveAt(_historyFiles.Count - 1);
             }
 
             if (path != null)
