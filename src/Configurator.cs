@@ -125,7 +125,7 @@ namespace TorviVio
         {
             // Only the first valid adapter is used, so the reported IP and MAC depend on the order
             // of that list.
-            List<NetadapterInfo> infos = NetadapterInfo.GetVaildNetworkInfos();
+            List<NetadapterInfo> infos = NetadapterInfo.GetValidNetworkInfos();
             if (infos.Count > 0)
             {
                 ipAddress = infos[0].IPAddress;

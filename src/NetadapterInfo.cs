@@ -26,7 +26,7 @@ namespace TorviVio
             ipAddress = "";
         }
 
-        public bool IsVaild
+        public bool IsValid
         {
             get { return adapterDescr != "" && macAddress != "" && ipAddress != ""; }
         }
@@ -108,7 +108,7 @@ namespace TorviVio
         /// Returns adapters that support IPv4 and have a description, a MAC and a DNS-eligible,
         /// non-transient unicast IPv4 address, sorted by type and description.
         /// </summary>
-        public static List<NetadapterInfo> GetVaildNetworkInfos()
+        public static List<NetadapterInfo> GetValidNetworkInfos()
         {
             List<NetadapterInfo> result = new List<NetadapterInfo>();
 
@@ -151,7 +151,7 @@ namespace TorviVio
                         Console.Error.WriteLine("!!! {0} has no GetIPProperties", adapterInfo.AdapterDescription);
                         continue;
                     }
-                    if (adapterInfo.IsVaild)
+                    if (adapterInfo.IsValid)
                     {
                         result.Add(adapterInfo);
                     }

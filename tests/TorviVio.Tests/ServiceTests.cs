@@ -23,7 +23,7 @@ namespace TorviVio.Tests
             Assert.False(Configurator.Config("Other", "9.9", Path.GetTempPath(), "http://127.0.0.1:1/"));
 
             Configurator config = Configurator.GetSingleton();
-            NetadapterInfo adapter = NetadapterInfo.GetVaildNetworkInfos()[0];
+            NetadapterInfo adapter = NetadapterInfo.GetValidNetworkInfos()[0];
             Assert.Equal(_fixture.ServiceUrl, config.ServiceUrl);
             Assert.Equal(adapter.MacAddress, config.PCMACAddr);
             // There is no internet here, so the public IP falls back to the adapter's.
