@@ -58,24 +58,22 @@ namespace TorviVio
             PCOSVersion = strOSVersionName;
 
             // 网卡MAC地址
+            string strIPAddress;
             string strMacAddress;
-            // This call overwrites strOSVersionName with the adapter IP, or with "" when no
-            // adapter is found. From here on the variable holds an IP, not the OS name, and
-            // PCOSVersion has already been copied.
-            if (GetNetAdapterInfo(out strOSVersionName, out strMacAddress))
+            if (GetNetAdapterInfo(out strIPAddress, out strMacAddress))
             {
                 PCMACAddr = strMacAddress;
             }
 
             // 公网出口IP
-            strMacAddress = GetPublicIp();
-            if (string.IsNullOrEmpty(strMacAddress))
+            string strPublicIp = GetPublicIp();
+            if (string.IsNullOrEmpty(strPublicIp))
             {
-                PCIPAddress = strOSVersionName;
+                PCIPAddress = strIPAddress;
             }
             else
             {
-                PCIPAddress = strMacAddress;
+                PCIPAddress = strPublicIp;
             }
            
         }
