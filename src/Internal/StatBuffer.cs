@@ -100,18 +100,18 @@ namespace TorviVio.Internal
                 else 
                 {
                     fs.Read(header, 0, header.Length);
-                    if (header[0] == (byte)0x1B && header[1] == (byte)0x0C && header[2] == (byte)0xA4 && header[3] == (byte)0x60)
+                    if (header[0] == 0x1B && header[1] == 0x0C && header[2] == 0xA4 && header[3] == 0x60)
                     {
-                        fileContent = new byte[fs.Length - 8];
+                        fileContent = new byte[fs.Length - header.Length];
                         fs.Read(fileContent, 0, fileContent.Length);
                     }
                     else
                     {
                         fileContent = new byte[fs.Length];
-                        Array.Copy(header, fileContent, 8);
+                        Array.Copy(header, fileContent, header.Length);
                         // The first 8 bytes are already in the buffer from the header read, so
                         // only the rest is read after them.
-                        fs.Read(fileContent, 8, (int)fs.Length - 8);
+                        fs.Read(fileContent, header.Length, (int)fs.Length - header.Length);
                     }
                 }
             }
