@@ -99,7 +99,7 @@ namespace TorviVio
         {
             if (x.adapterType != y.adapterType)
             {
-                return ((int)x.adapterType) >= ((int)y.adapterType) ? 1 : -1;
+                return x.adapterType >= y.adapterType ? 1 : -1;
             }
             return x.adapterDescr.CompareTo(y.adapterDescr);
         };
