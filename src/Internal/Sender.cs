@@ -2,7 +2,6 @@ using System;
 using System.Text;
 
 using System.Net.NetworkInformation;
-using System.Text;
 using Lorriro.Http;
 
 namespace TorviVio.Internal
