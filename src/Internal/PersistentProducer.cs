@@ -483,8 +483,7 @@ namespace TorviVio.Internal
             {
                 if (_currentStatEntity != null)
                 {
-                    int itemsCount = _currentStatEntity.Body.ItemsCount;
-                    if (itemsCount > 0)
+                    if (_currentStatEntity.Body.ItemsCount > 0)
                     {
                         lastStatEntity = _currentStatEntity;
                     }
